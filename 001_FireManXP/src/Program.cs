@@ -9,7 +9,7 @@ namespace FireManXP
             {
                 try
                 {
-                    INetFwPolicy2 firewallPolicy = Activator.CreateInstance(Type.GetTypeFromProgID("HNetCfg.FwPolicy2")) as INetFwPolicy2;
+                    INetFwPolicy2 firewallPolicy = Microsoft.VisualBasic.Interaction.CreateObject("HNetCfg.FwPolicy2") as INetFwPolicy2;
                     if (firewallPolicy != null)
                     {
                         Boolean rulefound = false;
@@ -27,7 +27,7 @@ namespace FireManXP
                         if (newRule == null)
                         {
                           Console.WriteLine("Rule is not found");
-                          newRule = Activator.CreateInstance(Type.GetTypeFromProgID("HNetCfg.FWRule")) as INetFwRule;
+                          newRule = Microsoft.VisualBasic.Interaction.CreateObject("HNetCfg.FWRule") as INetFwRule;
                           rulefound = true;
                         }
 

@@ -12,8 +12,8 @@ namespace FireManXP
         {
             try
             {
-                NetFwTypeLib.INetFwMgr manager = Activator.CreateInstance(
-                  Type.GetTypeFromProgID("HNetCfg.FwMgr")) as NetFwTypeLib.INetFwMgr;
+                NetFwTypeLib.INetFwMgr manager = Microsoft.VisualBasic.Interaction.CreateObject(
+                  "HNetCfg.FwMgr") as NetFwTypeLib.INetFwMgr;
                 if (manager != null)
                 {
                     bool add = false;
@@ -31,8 +31,8 @@ namespace FireManXP
                     if (app == null)
                     {
                         Console.WriteLine("Rule is not found");
-                        app = Activator.CreateInstance(
-                          Type.GetTypeFromProgID("HNetCfg.FwAuthorizedApplication")) as NetFwTypeLib.INetFwAuthorizedApplication;
+                        app = Microsoft.VisualBasic.Interaction.CreateObject(
+                          "HNetCfg.FwAuthorizedApplication") as NetFwTypeLib.INetFwAuthorizedApplication;
                         add = true;
                     }
                     else
