@@ -50,11 +50,32 @@ public class FireManXPTests : IDisposable
     }
 
     [Fact]
-    public void VistaWithNoArgumentFailsAndStoresNoRule()
+    public void XpAddsTheExceptionThenFindsIt()
     {
-        var run = Run("001_FireManXP");
+        var first = Run("002_FireManXP", "/opt/sync/Sync.exe");
+        Assert.Equal(0, first.ExitCode);
+        Assert.Contains("Rule is not found", first.Output);
+        XElement app = Assert.Single(Stored("FwAuthorizedApplication"));
+        Assert.Equal("Sync for Lazy", (string)app.Element("Name"));
+        Assert.True((bool)app.Element("Enabled"));
+        Assert.Equal("/opt/sync/Sync.exe", (string)app.Element("ProcessImageFileName"));
+        Assert.Equal("NET_FW_SCOPE_LOCAL_SUBNET", (string)app.Element("Scope"));
+        Assert.Equal("NET_FW_IP_VERSION_ANY", (string)app.Element("IpVersion"));
+
+        var second = Run("002_FireManXP", "/opt/sync/Sync.exe");
+        Assert.Equal(0, second.ExitCode);
+        Assert.Contains("Rule is found!", second.Output);
+        Assert.Single(Stored("FwAuthorizedApplication"));
+    }
+
+    [Theory]
+    [InlineData("001_FireManXP", "Error: ", "FwRule")]
+    [InlineData("002_FireManXP", "Error:", "FwAuthorizedApplication")]
+    public void WithNoArgumentFailsAndStoresNothing(string program, string error, string entry)
+    {
+        var run = Run(program);
         Assert.Equal(255, run.ExitCode);
-        Assert.Contains("\nError: ", "\n" + run.Output);
-        Assert.Empty(Stored("FwRule"));
+        Assert.Contains("\n" + error, "\n" + run.Output);
+        Assert.Empty(Stored(entry));
     }
 }

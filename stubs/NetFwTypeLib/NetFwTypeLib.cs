@@ -74,6 +74,7 @@ namespace NetFwTypeLib
         static Firewall stored;
 
         public List<FwRule> Rules = new List<FwRule>();
+        public List<FwAuthorizedApplication> Applications = new List<FwAuthorizedApplication>();
 
         public static Firewall Stored
         {
@@ -132,6 +133,41 @@ namespace NetFwTypeLib
         public void Add(INetFwRule rule)
         {
             Firewall.Stored.Rules.Add((FwRule)rule);
+        }
+    }
+
+    [ProgId("HNetCfg.FwAuthorizedApplication")]
+    public class FwAuthorizedApplication : INetFwAuthorizedApplication
+    {
+        public string Name { get; set; }
+        public bool Enabled { get; set; }
+        public string ProcessImageFileName { get; set; }
+        public NET_FW_SCOPE_ Scope { get; set; }
+        public NET_FW_IP_VERSION_ IpVersion { get; set; }
+    }
+
+    /// <summary>The firewall's manager, which also serves as its local policy, the current profile
+    /// and that profile's collection of authorized applications.</summary>
+    [ProgId("HNetCfg.FwMgr")]
+    public class FwMgr : INetFwMgr, INetFwPolicy, INetFwProfile, INetFwAuthorizedApplications
+    {
+        public INetFwPolicy LocalPolicy { get { return this; } }
+
+        public INetFwProfile CurrentProfile { get { return this; } }
+
+        public INetFwAuthorizedApplications AuthorizedApplications { get { return this; } }
+
+        public INetFwAuthorizedApplication Item(string imageFileName)
+        {
+            FwAuthorizedApplication app = Firewall.Stored.Applications.Find(a => a.ProcessImageFileName == imageFileName);
+            if (app == null)
+                throw new FileNotFoundException("No application is authorized for " + imageFileName);
+            return app;
+        }
+
+        public void Add(INetFwAuthorizedApplication app)
+        {
+            Firewall.Stored.Applications.Add((FwAuthorizedApplication)app);
         }
     }
 }
