@@ -12,7 +12,7 @@ namespace FireManXP
                     INetFwPolicy2 firewallPolicy = Microsoft.VisualBasic.Interaction.CreateObject("HNetCfg.FwPolicy2") as INetFwPolicy2;
                     if (firewallPolicy != null)
                     {
-                        Boolean rulefound = false;
+                        Boolean add = false;
 
                         Console.WriteLine("FireMan for Vista is running");
                         INetFwRule newRule = null;
@@ -28,7 +28,7 @@ namespace FireManXP
                         {
                           Console.WriteLine("Rule is not found");
                           newRule = Microsoft.VisualBasic.Interaction.CreateObject("HNetCfg.FWRule") as INetFwRule;
-                          rulefound = true;
+                          add = true;
                         }
 
                         else
@@ -51,10 +51,10 @@ namespace FireManXP
                             newRule.Profiles = firewallPolicy.CurrentProfileTypes;
                             newRule.Action = NET_FW_ACTION_.NET_FW_ACTION_ALLOW;
 
-                            // rulefound is set only when a new rule object was created, so Add
+                            // add is set only when a new rule object was created, so Add
                             // runs just for that case; an existing rule is changed through its
                             // properties alone and is not added a second time.
-                            if (rulefound == true)
+                            if (add == true)
                             {
                               firewallPolicy.Rules.Add(newRule);
                             }
