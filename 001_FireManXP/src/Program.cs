@@ -20,7 +20,7 @@ namespace FireManXP
                         // not being there.
                         try
                         {
-                            newRule = (INetFwRule)firewallPolicy.Rules.Item("Sync for Lazy");
+                            newRule = firewallPolicy.Rules.Item("Sync for Lazy");
                         }
                         catch {}
 
